@@ -1,0 +1,66 @@
+using UnityEngine;
+
+public class CameraMoveZoom : MonoBehaviour
+{
+    /// <summary>
+    /// Both speeds are applied per screen pixel of change in finger distance.
+    /// </summary>
+    public float perspectiveZoomSpeed = 0.01f;        // The rate of change of the field of view in perspective mode.
+    public float orthoZoomSpeed = 0.01f;        // The rate of change of the orthographic size in orthographic mode.
+    private Vector3 touchStart;
+    
+
+    void Update()
+    {
+        // The start point is re-read from the first touch every frame, not only when a touch
+        // begins.
+        if (Input.touchCount > 0)
+        {
+            touchStart = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
+        }
+
+        // If there are two touches on the device...
+        if (Input.touchCount == 2)
+        {
+            // Store both touches.
+            Touch touchZero = Input.GetTouch(0);
+            Touch touchOne = Input.GetTouch(1);
+
+            // Find the position in the previous frame of each touch.
+            Vector2 touchZeroPrevPos = touchZero.position - touchZero.deltaPosition;
+            Vector2 touchOnePrevPos = touchOne.position - touchOne.deltaPosition;
+
+            // Find the magnitude of the vector (the distance) between the touches in each frame.
+            float prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
+            float touchDeltaMag = (touchZero.position - touchOne.position).magnitude;
+
+            // Find the difference in the distances between each frame.
+            float deltaMagnitudeDiff = prevTouchDeltaMag - touchDeltaMag;
+
+            // If the camera is orthographic...
+            if (GetComponent<Camera>().orthographic)
+            {
+                // ... change the orthographic size based on the change in distance between the touches.
+                GetComponent<Camera>().orthographicSize += deltaMagnitudeDiff * orthoZoomSpeed;
+
+                // Make sure the orthographic size never drops below 0.8.
+                GetComponent<Camera>().orthographicSize = Mathf.Max(GetComponent<Camera>().orthographicSize, 0.8f);
+            }
+            else
+            {
+                // Otherwise change the field of view based on the change in distance between the touches.
+                GetComponent<Camera>().fieldOfView += deltaMagnitudeDiff * perspectiveZoomSpeed;
+
+                // Clamp the field of view to make sure it's between 0.8 and 800.
+                GetComponent<Camera>().fieldOfView = Mathf.Clamp(GetComponent<Camera>().fieldOfView, 0.8f, 800);
+            }
+        }
+        else if (Input.touchCount == 1)
+        {
+            Touch touch = Input.GetTouch(0);
+
+            Vector3 direction = touchStart - Camera.main.ScreenToWorldPoint(touch.position);
+            Camera.main.transform.position = Camera.main.transform.position + direction;
+        }
+    }
+}

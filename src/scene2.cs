@@ -1,0 +1,202 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+using UnityEngine;
+
+
+
+
+/// <summary>
+/// Same as Scene1 but loads local slices fox_mr_t2_jpg_1 to _151, so there are 151 slices, and
+/// index 0 is never loaded.
+/// </summary>
+public class Scene2 : MonoBehaviour
+{
+
+    public Shader CrossSectionShader;
+
+    private string imgURL;
+
+    public string URLString = "http://dicom-host.example/DICOM/index.xml";
+    string[] title = new string[15];
+    int[] numberOfFile = new int[15];
+    string[] fileName = new string[15];
+
+    int[] imageSizeHeight = new int[15];
+    int[] imageSizeWidth = new int[15];
+
+    string[] path = new string[15];
+    string[] fileType = new string[15];
+
+    int[] startIndex = new int[15];
+
+    private void Start()
+    {
+        GameObject parent = GameObject.Find("brain_bone");
+        GameObject soft_parent = GameObject.Find("brain_soft");
+
+
+
+        // Starts at 1 because the resource names are numbered from 1; z offsets therefore begin at
+        // 0.1 + 0.00075.
+        for (int i = 1; i < 152; i++)
+        {
+            Texture2D textureFile = Resources.Load<Texture2D>("fox/mr_t2/fox_mr_t2_jpg_" + i);
+
+            // A missing resource gives Sprite.Create a null texture, which throws.
+            Sprite sprite = Sprite.Create(textureFile,
+                new Rect(0, 0, textureFile.width, textureFile.height),
+                new Vector2(0, 0), 100);
+
+
+            GameObject quad = new GameObject("quad")
+            {
+                name = "quad_brain_bone_" + i,
+                transform =
+                {
+                    position = new Vector3(-0.3f, 1.1f, (i * 0.00075f + 0.1f)),
+                    eulerAngles = new Vector3(0, 0, 0),
+                    localScale = new Vector3(0.05f, 0.05f, 0.05f)
+                }
+            };
+
+            (quad.AddComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite = sprite;
+            quad.GetComponent<Renderer>().material.shader = CrossSectionShader;
+            // The "slide" tag and cutting controller tie these quads into MoveViewer's threshold
+            // and shader controls.
+            quad.AddComponent<OnePlaneCuttingController>();
+            quad.transform.parent = parent.transform;
+            quad.tag = "slide";
+
+        }
+        Debug.Log("finished loading local resource");
+
+        Debug.Log("start addImage2Stage function");
+
+        Debug.Log("finished start function");
+    }
+
+
+    /// <summary>
+    /// Same loader as Scene1: the first set goes under brain_soft and the second under brain_bone.
+    /// </summary>
+    IEnumerator addImage2Stage(int id)
+    {
+        // this is to test if the brainSwitchButton is working.
+        Debug.Log("user picked " + id);
+
+        Debug.Log("load xml from url");
+        string url = URLString;
+
+        WWW wwwxml = new WWW(url);
+        yield return wwwxml;
+
+        Debug.Log("got the xml : " + wwwxml.text);
+
+        XDocument xdoc = XDocument.Parse(wwwxml.text);
+        // Holds 15 image sets. More overflow the arrays, and a missing child element or a
+        // non-numeric count throws.
+        List<XElement> items = xdoc.Descendants().Where(n => (n.Name == "imageSet")).ToList();
+
+        int counter = 0;
+        foreach (XElement model in items)
+        {
+            title[counter] = model.Element("title").Value;
+
+            numberOfFile[counter] = int.Parse(model.Element("numberOfFile").Value);
+
+            fileName[counter] = model.Element("fileName").Value;
+
+            imageSizeHeight[counter] = int.Parse(model.Element("imageSizeHeight").Value);
+
+            imageSizeWidth[counter] = int.Parse(model.Element("imageSizeWidth").Value);
+
+            path[counter] = model.Element("path").Value;
+
+            fileType[counter] = model.Element("fileType").Value;
+
+            startIndex[counter] = int.Parse(model.Element("startIndex").Value);
+
+            counter++;
+        }
+
+
+        Debug.Log("got all the data.");
+
+
+        GameObject soft_parent = GameObject.Find("brain_soft");
+
+        for (int i = 0; i < numberOfFile[0]; i++)
+        {
+            // URL example: start 375, i 0 gives path + fileName + "375." + fileType.
+            imgURL = path[0] + fileName[0] + (i + startIndex[0]) + "." + fileType[0];
+
+            WWW www = new WWW(imgURL);
+            yield return www;
+
+            Sprite sprite = Sprite.Create(www.texture,
+                new Rect(0, 0, www.texture.width, www.texture.height),
+                new Vector2(0, 0), 100);
+
+            GameObject quad = new GameObject("quad")
+            {
+                name = "quad_brain_bone_" + i,
+                transform =
+                {
+                    position = new Vector3(1.5f, 1, i * 0.0015f + 1),
+                    eulerAngles = new Vector3(0, 0, 0),
+                    localScale = new Vector3(0.1f, 0.1f, 0.1f)
+                }
+            };
+
+            (quad.AddComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite = sprite;
+            quad.GetComponent<Renderer>().material.shader = CrossSectionShader;
+            quad.AddComponent<OnePlaneCuttingController>();
+            quad.transform.parent = soft_parent.transform;
+            quad.tag = "slide";
+
+            Debug.Log("i am loading from url " + i);
+        }
+
+
+        GameObject bone_parent = GameObject.Find("brain_bone");
+        // If the index has a single set, this loop runs zero times.
+        for (int i = 0; i < numberOfFile[1]; i++)
+        {
+            imgURL = path[1] + fileName[1] + (i + startIndex[1]) + "." + fileType[1];
+
+            WWW www = new WWW(imgURL);
+            yield return www;
+
+            Sprite sprite = Sprite.Create(www.texture,
+                new Rect(0, 0, www.texture.width, www.texture.height),
+                new Vector2(0, 0), 100);
+
+            GameObject quad = new GameObject("quad")
+            {
+                name = "quad_brain_soft_" + i,
+                transform =
+                {
+                    position = new Vector3(1.5f, 1, i * 0.0015f + 1),
+                    eulerAngles = new Vector3(0, 0, 0),
+                    localScale = new Vector3(0.1f, 0.1f, 0.1f)
+                }
+            };
+
+            (quad.AddComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite = sprite;
+            quad.GetComponent<Renderer>().material.shader = CrossSectionShader;
+            quad.AddComponent<OnePlaneCuttingController>();
+            quad.transform.parent = bone_parent.transform;
+            quad.tag = "slide";
+
+            Debug.Log("i am loading from url " + i);
+
+        }
+        Debug.Log("finished build model from url");
+    }
+
+
+
+}
