@@ -30,7 +30,7 @@ namespace VolumeViewer
             this.dcmInfo = new DICOM.DcmInfo();
 
             bool needsSwapping = false;
-            if (DICOM.getByteOrder() == DICOM.ByteOrder.LittleEndian)
+            if (DICOM.getByteOrder() == DICOM.ByteOrder.BigEndian)
                 needsSwapping = true;
 
             int success = this.dcmInfo.getDcmInfo(fName, needsSwapping);

@@ -1,0 +1,9 @@
+using UnityEngine.Events;
+
+namespace VolumeViewer
+{
+    [System.Serializable]
+    public class FloatEvent : UnityEvent<float>
+    {
+    }
+}
