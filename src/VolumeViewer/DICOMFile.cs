@@ -60,7 +60,7 @@ namespace VolumeViewer
 
                 //128 byte preamble, then "DICM"
                 byte[] prefix = reader.ReadBytes(132);
-                if (!Encoding.ASCII.GetString(prefix, 128, 4).Equals("DICM"))
+                if (prefix.Length < 132 || !Encoding.ASCII.GetString(prefix, 128, 4).Equals("DICM"))
                     return null;
 
                 Dictionary<string, string> elements = new Dictionary<string, string>();
