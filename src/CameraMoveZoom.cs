@@ -12,9 +12,8 @@ public class CameraMoveZoom : MonoBehaviour
 
     void Update()
     {
-        // The start point is re-read from the first touch every frame, not only when a touch
-        // begins.
-        if (Input.touchCount > 0)
+        // The start point is read from the first touch when it begins.
+        if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began)
         {
             touchStart = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
         }

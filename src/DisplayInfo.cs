@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Shows the graphics device name on this Text at start.
+/// Shows the graphics device name on this Text at start, then each frame brain_bone's scale and
+/// rotation.
 /// </summary>
 public class DisplayInfo : MonoBehaviour {
 
@@ -18,9 +19,10 @@ public class DisplayInfo : MonoBehaviour {
 
     void Update () {
         string outstr;
-        // The status string is built each frame but never shown here.
+        // The status string is built and shown each frame.
         outstr = SystemInfo.graphicsDeviceName.ToString () + ", scale =  " + bone.transform.localScale.x.ToString () + ", r.x =" + bone.transform.rotation.eulerAngles.x
          + ", r.y =" + bone.transform.rotation.eulerAngles.y + ", r.z =" + bone.transform.rotation.eulerAngles.z;
+        thisText.text = outstr;
     }
 
     public void UpdateText (string str) {
