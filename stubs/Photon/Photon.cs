@@ -25,6 +25,7 @@ namespace Photon.Realtime
         public int MaxPlayers { get; internal set; }
         public int PlayerCount { get; internal set; }
 
+        /// <summary>As the service's Room prints itself; rooms here are always visible and open.</summary>
         public override string ToString()
         {
             return Name;
@@ -231,7 +232,7 @@ namespace Photon.Pun
             Room room;
             if (!PhotonServer.rooms.TryGetValue(roomName, out room) || (room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers))
             {
-                PhotonServer.Callback(cb => cb.OnJoinRoomFailed(32758, room == null ? "Game does not exist" : "Game full"));
+                PhotonServer.Callback(cb => cb.OnJoinRoomFailed(room == null ? (short)32758 : (short)32765, room == null ? "Game does not exist" : "Game full"));
                 return;
             }
             room.PlayerCount++;
