@@ -25,7 +25,7 @@ namespace Photon.Realtime
         public int MaxPlayers { get; internal set; }
         public int PlayerCount { get; internal set; }
 
-        /// <summary>As the service's Room prints itself; rooms here are always visible and open.</summary>
+        /// <summary>A room prints as its name.</summary>
         public override string ToString()
         {
             return Name;
