@@ -39,6 +39,7 @@ public class Scene4 : MonoBehaviour
         }
         Debug.Log("finished loading local resource");
         Debug.Log("start addImage2Stage function");
+        StartCoroutine(addImage2Stage(0));
         Debug.Log("finished start function");
     }
 

@@ -63,6 +63,7 @@ public class loadImagesFromResource : MonoBehaviour
         UnityEngine.Debug.Log("finished loading local resource");
 
         UnityEngine.Debug.Log("start addImage2Stage function");
+        StartCoroutine(addImage2Stage(0));
         UnityEngine.Debug.Log("finished start function");
     }
 

@@ -21,6 +21,8 @@ namespace UnityEngine
         public static readonly List<string> Errors = new List<string>();
         public static readonly List<AudioClip> Sounds = new List<AudioClip>();
         public static readonly List<string> OpenedUrls = new List<string>();
+        /// <summary>The 3D textures made since Reset, kept for reading back.</summary>
+        public static readonly List<Texture3D> Textures3D = new List<Texture3D>();
         /// <summary>Runs once a frame, before Start; the network stand-in delivers its callbacks here.</summary>
         public static event Action FrameStarted;
         /// <summary>Runs on Reset, so that other stand-ins clear their state too.</summary>
@@ -92,6 +94,7 @@ namespace UnityEngine
             Errors.Clear();
             Sounds.Clear();
             OpenedUrls.Clear();
+            Textures3D.Clear();
             frame = 0;
             Time.time = 0;
             Time.deltaTime = 0;

@@ -207,6 +207,7 @@ namespace UnityEngine
             this.depth = depth;
             format = textureFormat;
             pixels = new Color[width * height * depth];
+            Engine.Textures3D.Add(this);
         }
 
         public int depth { get; private set; }
