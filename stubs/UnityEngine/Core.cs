@@ -771,6 +771,8 @@ namespace UnityEngine
                     return !endOfFrame && op.isDone;
                 case Coroutine co:
                     return !endOfFrame && co.state.done;
+                case CustomYieldInstruction c:
+                    return !endOfFrame && !c.keepWaiting && Engine.frame > waitFrame;
                 default:
                     return !endOfFrame && Engine.frame > waitFrame;
             }
@@ -804,7 +806,7 @@ namespace UnityEngine
                     continue;
                 }
                 object y = top.Current;
-                if (y is IEnumerator nested)
+                if (y is IEnumerator nested && !(y is CustomYieldInstruction))
                 {
                     stack.Push(nested);
                     continue;
