@@ -38,7 +38,6 @@ namespace UnityEngine
         public static void Step(float deltaTime = 1f / 60f)
         {
             frame++;
-            Time.unscaledDeltaTime = deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += deltaTime;
@@ -284,12 +283,9 @@ namespace UnityEngine
             copy.name = source.name + "(Clone)";
             copy.transform.position = position ?? source.transform.position;
             copy.transform.rotation = rotation ?? source.transform.rotation;
-            foreach (var pair in map.ToList())
+            foreach (var copied in map.Values.OfType<Component>().ToList())
             {
-                if (pair.Key is Component c)
-                {
-                    ((Component)pair.Value).Remap(map);
-                }
+                copied.Remap(map);
             }
             foreach (var pair in map)
             {
@@ -667,14 +663,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines.Where(c => c.owner == this).ToList())
-            {
-                co.Stop();
-            }
-        }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             StartCoroutine(Repeat(methodName, time, repeatRate));
@@ -988,10 +976,6 @@ namespace UnityEngine
             }
         }
 
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position);
-        }
     }
 
     public class RectTransform : Transform
@@ -1003,10 +987,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get { return Engine.frame; } }
     }
 
     public static class Debug
@@ -1014,11 +996,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Engine.Log.Add(message == null ? "Null" : message.ToString());
-        }
-
-        public static void LogWarning(object message)
-        {
-            Log(message);
         }
 
         public static void LogError(object message)

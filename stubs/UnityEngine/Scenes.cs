@@ -24,7 +24,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name { get; }
-        public bool isLoaded { get { return SceneManager.loaded.Contains(this); } }
     }
 
     public static class SceneManager
@@ -134,11 +133,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "")
         {
             return prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return prefs.ContainsKey(key);
         }
 
         public static void DeleteAll()
