@@ -874,6 +874,17 @@ namespace UnityEngine
             return position + rotation * Vector3.Scale(lossyScale, p);
         }
 
+        /// <summary>The world box around the local box (min, max) under this transform.</summary>
+        internal Bounds WorldBox(Vector3 min, Vector3 max)
+        {
+            var b = new Bounds(TransformPoint(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+            {
+                b.Encapsulate(TransformPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
+            }
+            return b;
+        }
+
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 s = lossyScale;

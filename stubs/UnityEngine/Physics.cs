@@ -21,16 +21,7 @@ namespace UnityEngine
         /// <summary>The world box around the collider's box under the object's transform.</summary>
         public override Bounds bounds
         {
-            get
-            {
-                Vector3 min = center - size * 0.5f;
-                var b = new Bounds(transform.TransformPoint(min), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                {
-                    b.Encapsulate(transform.TransformPoint(min + Vector3.Scale(size, new Vector3(i & 1, (i >> 1) & 1, (i >> 2) & 1))));
-                }
-                return b;
-            }
+            get { return transform.WorldBox(center - size * 0.5f, center + size * 0.5f); }
         }
     }
 

@@ -302,18 +302,7 @@ namespace UnityEngine
             set { sharedMaterial = value; }
         }
 
-        /// <summary>The world box of the local box (min, max) under the object's transform.</summary>
-        protected Bounds WorldBounds(Vector3 min, Vector3 max)
-        {
-            var b = new Bounds(transform.TransformPoint(min), Vector3.zero);
-            for (int i = 1; i < 8; i++)
-            {
-                b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
-            }
-            return b;
-        }
-
-        public virtual Bounds bounds { get { return WorldBounds(Vector3.zero, Vector3.zero); } }
+        public virtual Bounds bounds { get { return transform.WorldBox(Vector3.zero, Vector3.zero); } }
 
         internal override Component CloneFor(GameObject go)
         {
@@ -326,7 +315,7 @@ namespace UnityEngine
     /// <summary>A renderer of the engine's default cube: a unit box about the object's position.</summary>
     public class MeshRenderer : Renderer
     {
-        public override Bounds bounds { get { return WorldBounds(Vector3.one * -0.5f, Vector3.one * 0.5f); } }
+        public override Bounds bounds { get { return transform.WorldBox(Vector3.one * -0.5f, Vector3.one * 0.5f); } }
     }
 
     public class SpriteRenderer : Renderer
@@ -343,7 +332,7 @@ namespace UnityEngine
                     return base.bounds;
                 }
                 Vector3 min = new Vector3(-sprite.pivot.x, -sprite.pivot.y, 0) / sprite.pixelsPerUnit;
-                return WorldBounds(min, min + new Vector3(sprite.rect.width, sprite.rect.height, 0) / sprite.pixelsPerUnit);
+                return transform.WorldBox(min, min + new Vector3(sprite.rect.width, sprite.rect.height, 0) / sprite.pixelsPerUnit);
             }
         }
     }
