@@ -29,6 +29,8 @@ public class MoveViewer : MonoBehaviour
 
     public GameObject[] list;
 
+    bool keepingGap;
+
     void Start()
     {
         QualitySettings.vSyncCount = 0;
@@ -82,13 +84,14 @@ public class MoveViewer : MonoBehaviour
                 GameObject.Find("MoveThreshold2").GetComponent<Slider>().value = 1.0f;
                 t = 0.95f;
             }
-            else if(temp - t <= 0.05f && t >= 0.0f)
+            else if(!keepingGap && temp - t <= 0.05f && t >= 0.0f)
             {
-                // Raising the lower slider to t + 0.05 calls MoveThreshold_min, and that can call
-                // back into this method. The two methods recurse into each other through these
-                // slider writes.
+                // Raising the lower slider to t + 0.05 calls MoveThreshold_min, directly and through
+                // the slider write; keepingGap stops those nested calls from keeping the gap again.
+                keepingGap = true;
                 MoveThreshold_min(t + 0.05f);
                 GameObject.Find("MoveThreshold2").GetComponent<Slider>().value = t + 0.05f;
+                keepingGap = false;
             }
         }
 
@@ -127,12 +130,14 @@ public class MoveViewer : MonoBehaviour
         {
             t = 0.05f;
         }
-        else if (t - temp <= 0.05f && t >= 0.05f)
+        else if (!keepingGap && t - temp <= 0.05f && t >= 0.05f)
         {
             // When the two sliders are within 0.05 of each other, the other slider moves down to
             // keep the gap.
+            keepingGap = true;
             MoveThreshold(temp - 0.05f);
             GameObject.Find("MoveThreshold").GetComponent<Slider>().value = temp - 0.05f;
+            keepingGap = false;
         }
       
         slides = GameObject.FindGameObjectsWithTag("slide");

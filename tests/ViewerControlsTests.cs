@@ -63,6 +63,7 @@ public class ViewerControlsTests : IDisposable
     [InlineData(0.5f, 0.9f, true, 0.52f, 0.45f, 0.52f)] // lower dropped by 0.05
     [InlineData(0.5f, 1f, false, 0.995f, 0.95f, 1f)] // both at the top
     [InlineData(0f, 0.9f, true, 0.03f, 0.8f, 0.05f)] // lower at zero: upper no less than 0.05
+    [InlineData(0.5f, 0.7f, true, 0.45f, 0.45f, 0.45f)] // upper moved below the lower: lower dropped by 0.05, and the move ends
     public void ThresholdSlidersKeepTheGap(float lo, float hi, bool moveUpper, float to, float cut, float cutMin)
     {
         Slider a = Sl("MoveThreshold", lo), b = Sl("MoveThreshold2", hi);
