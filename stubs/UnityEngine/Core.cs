@@ -23,6 +23,8 @@ namespace UnityEngine
         public static readonly List<string> OpenedUrls = new List<string>();
         /// <summary>The 3D textures made since Reset, kept for reading back.</summary>
         public static readonly List<Texture3D> Textures3D = new List<Texture3D>();
+        /// <summary>The 2D textures made since Reset, kept for reading back; a destroyed one compares equal to null.</summary>
+        public static readonly List<Texture2D> Textures2D = new List<Texture2D>();
         /// <summary>Runs once a frame, before Start; the network stand-in delivers its callbacks here.</summary>
         public static event Action FrameStarted;
         /// <summary>Runs on Reset, so that other stand-ins clear their state too.</summary>
@@ -94,6 +96,7 @@ namespace UnityEngine
             Sounds.Clear();
             OpenedUrls.Clear();
             Textures3D.Clear();
+            Textures2D.Clear();
             frame = 0;
             Time.time = 0;
             Time.deltaTime = 0;
@@ -262,6 +265,10 @@ namespace UnityEngine
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
                 Engine.components.Remove(c);
+            }
+            else
+            {
+                obj.destroyed = true;
             }
         }
 

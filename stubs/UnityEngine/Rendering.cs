@@ -93,6 +93,7 @@ namespace UnityEngine
             this.height = height;
             format = textureFormat;
             pixels = new Color[width * height];
+            Engine.Textures2D.Add(this);
         }
 
         public TextureFormat format { get; private set; }

@@ -168,6 +168,12 @@ namespace UnityEngine
             }
             return null;
         }
+
+        /// <summary>Nothing native is held here to free; the operation is done at once.</summary>
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            return new AsyncOperation { isDone = true };
+        }
     }
 
     public static class JsonUtility
