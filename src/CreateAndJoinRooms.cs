@@ -22,8 +22,9 @@ public class CreateAndJoinRooms : MonoBehaviourPunCallbacks {
     }
     public override void OnJoinedRoom() {
         PhotonNetwork.LoadLevel( "viewer_screen_chinese_min_max");
-        // The model prefab is instantiated over the network so every player in the room sees it.
-        PhotonNetwork.Instantiate( "brain_bone", transform.position, Quaternion.identity, 0);
+        // The model prefab is instantiated over the network so every player in the room sees it; it
+        // is kept through the level load, which would otherwise destroy it with this scene.
+        DontDestroyOnLoad(PhotonNetwork.Instantiate( "brain_bone", transform.position, Quaternion.identity, 0));
         Debug.Log( "we are join room : " + PhotonNetwork.CurrentRoom + ".");
         GameObject tempObj;
         tempObj = GameObject.Find ("displayInfo");

@@ -74,6 +74,7 @@ public class NetworkTests
         Assert.Equal(new Vector3(1, 2, 3), spawn.transform.position);
         Assert.Equal("connected to asia server! room brain_room.", text);
         Assert.Equal(Viewer, SceneManager.GetActiveScene().name);
+        Assert.Same(spawn, GameObject.Find("brain_bone(Clone)")); // the model outlives the scene load
     }
 
     [Theory]
