@@ -102,8 +102,8 @@ public class InteractiveObject : MonoBehaviour
 
     public void Snap() {
         _isSnapped = true;
-        transform.localPosition = originalPos;
-        transform.localEulerAngles = originalRot;
+        transform.position = originalPos;
+        transform.eulerAngles = originalRot;
         transform.GetComponent<Renderer>().material.color = Color.white;
         
         WorldManager.instance.PlayDing();

@@ -171,6 +171,22 @@ public class VrTests
         Assert.Equal("Start Game", caption.text);
     }
 
+    [Fact]
+    public void ASnapPutsAPieceUnderAParentBackOnItsStartPose()
+    {
+        var p = Scene()[0];
+        var group = new GameObject("group").transform;
+        group.position = new Vector3(1, 2, 3);
+        group.rotation = Quaternion.Euler(0, 90, 0);
+        p.transform.SetParent(group);
+        Setup();
+        p.transform.position += new Vector3(0.05f, 0, 0);
+        p.transform.Rotate(0, 5, 0);
+        p.Snap();
+        Near(p.originalPos, p.transform.position);
+        Assert.Equal(0, Quaternion.Angle(Quaternion.Euler(p.originalRot), p.transform.rotation), 2);
+    }
+
     [Theory]
     [InlineData(0, 0.15f, 0f, true)]
     [InlineData(0, 0.25f, 0f, false)]
