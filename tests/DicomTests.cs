@@ -145,6 +145,7 @@ public class DicomTests : IDisposable
     [InlineData("MONOCHROME1", 0, Explicit, new short[] { 10, 20, 30, 50 }, new float[] { 1, 0.75f, 0.5f, 0 })]
     [InlineData("MONOCHROME2", 1, Explicit, new short[] { -10, 30, -50, 50 }, new float[] { 0.4f, 0.8f, 0, 1 })]
     [InlineData("MONOCHROME2", 0, Implicit, new short[] { 10, 20, 30, 50 }, new float[] { 0, 0.25f, 0.5f, 1 })]
+    [InlineData("MONOCHROME2", 0, Explicit, new short[] { 7, 7, 7, 7 }, new float[] { 0, 0, 0, 0 })] // one value throughout
     public void SixteenBitScalesToRange(string photo, int signed, string ts, short[] values, float[] expected)
     {
         var (d, ret, done, progress) = Load(Dcm("a", ts, Px16(values.Select(v => (int)v)), Img(2, 1, 1, 16, 16, signed, photo)));

@@ -518,6 +518,9 @@ namespace VolumeViewer
                 case DICOM.FormatCode.DICOM_TYPE_UINT16:
                 case DICOM.FormatCode.DICOM_TYPE_UINT32:
                     float valueRange = maxValue - minValue;
+                    // A volume of one value throughout maps to 0 rather than dividing by a zero range.
+                    if (valueRange == 0)
+                        valueRange = 1;
                     for (int z = startZ; z < stopZ; z++)
                     {
                         int layerIndex = z * this.volume.ny * this.volume.nx;
