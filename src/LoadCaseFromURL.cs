@@ -145,9 +145,8 @@ public class LoadCaseFromURL : MonoBehaviour
             // Request and wait for the desired page.
             yield return webRequest.SendWebRequest();
 
-            // Only network errors take this branch; an HTTP error status falls through to JSON
-            // parsing of the error body.
-            if (webRequest.isNetworkError)
+            // Network errors and HTTP error statuses take this branch; only a good answer is parsed.
+            if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 Debug.Log("Error: " + webRequest.error);
                 holder = "";

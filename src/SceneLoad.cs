@@ -68,6 +68,7 @@ public class SceneLoad : MonoBehaviour
         inter_slice_width = 0.00075f;
         string file_bump_url = "";
         Texture2D tex_lut = new Texture2D(256, 24); //바뀌지 않으면 바꿀 필요 없음.
+        UnityEngine.Object.Destroy(tex_lut);
         // The lookup texture is the same for every slice, so it is loaded once outside the loop.
         tex_lut = Resources.Load<Texture2D>("lut41"); ; //바뀌지 않으면 바꿀 필요 없음.
 
@@ -110,8 +111,7 @@ public class SceneLoad : MonoBehaviour
                 file_assets_url = "human/rgb";
                 asset_index = 1656;
                 number_of_assets = 2030;
-                // This step is ten times smaller than the other human ranges.
-                inter_slice_width = 0.00055f;
+                inter_slice_width = 0.0055f;
                 break;
             case "blood":
                 file_assets_url = "blood/blood";
@@ -199,7 +199,9 @@ public class SceneLoad : MonoBehaviour
             Sprite spp = Sprite.Create(sp, new Rect(0.0f, 0.0f, sp.width, sp.height), new Vector2(0.0f, 0.0f), 100.0f);
 
             Texture2D bumptex = new Texture2D(512,512); //바뀌지 않으면 바꿀 필요 없음.
-            // Replaces the 512 by 512 texture just made; a missing bump resource leaves null here.
+            UnityEngine.Object.Destroy(bumptex);
+            // Replaces the 512 by 512 texture just made and destroyed; a missing bump resource
+            // leaves null here.
             bumptex = Resources.Load<Texture2D>(file_bump_url + i); 
 
             GameObject NewObject = new GameObject("quad")

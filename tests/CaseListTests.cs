@@ -98,7 +98,7 @@ public class CaseListTests : System.IDisposable
 
     [Theory]
     [InlineData("http://127.0.0.1:1/data.json", "", "FalseFalseTrue0", 0)]
-    [InlineData("missing.json", "old", "retry", 1)]
+    [InlineData("missing.json", "", "TrueFalseFalse404", 0)]
     public void AFailedRequestListsNoCases(string url, string input, string bt0, int errors)
     {
         using var host = new FileServer(dir);
@@ -147,6 +147,25 @@ public class CaseListTests : System.IDisposable
         Assert.NotNull(slides[0].GetComponent<OnePlaneCuttingController>());
         Assert.Equal(new Vector3(3, 3, 3), bone.transform.localScale);
         Assert.Equal(new Vector3(1, 1, 5), bone.transform.position);
+        Assert.DoesNotContain(Engine.Textures2D, t => t != null && t.width > 2); // no blank texture is left behind
+    }
+
+    [Fact]
+    public void TheThirdHumanRangeIsSpacedAsTheOtherRanges()
+    {
+        Directory.CreateDirectory(dir + "/human");
+        byte[] png = new Texture2D(2, 2).EncodeToPNG();
+        for (int i = 1656; i < 2030; i += 2)
+        {
+            File.WriteAllBytes(dir + "/human/rgb" + i + ".png", png);
+        }
+        var (bone, viewer) = Viewer();
+        viewer.model = "human3";
+        Engine.Step();
+
+        var slides = bone.transform.Cast<Transform>().Skip(1).ToList();
+        Assert.Equal(187, slides.Count);
+        Assert.Equal(0.011f, slides[1].localPosition.z - slides[0].localPosition.z, 5);
     }
 
     [Fact]
