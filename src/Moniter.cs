@@ -16,6 +16,7 @@ public class Moniter : MonoBehaviour
     [SerializeField] private bool AutoPlay = true;
     bool onPlay = true;
     Coroutine onDisplay;
+    Texture2D shown;
 
     // Start is called before the first frame update
     void Start()
@@ -60,7 +61,12 @@ public class Moniter : MonoBehaviour
             // The wait is rate/60 seconds in real time; the default 20 gives about a third of a
             // second, about three frames per second.
             yield return new WaitForSecondsRealtime(rate/60f);
-            display.texture = RTImage();
+            // The image shown until now is destroyed once the new one replaces it.
+            if (shown != null)
+            {
+                Destroy(shown);
+            }
+            display.texture = shown = RTImage();
         }
     }
 
@@ -74,7 +80,7 @@ public class Moniter : MonoBehaviour
         RenderTexture activeRenderTexture = RenderTexture.active;
         RenderTexture.active = cam.targetTexture;
         cam.Render();
-        // A new texture is allocated on every call and the previous one is never destroyed.
+        // A new texture is allocated on every call; OnDisplay destroys the one it replaces.
         Texture2D image = new Texture2D(cam.targetTexture.width, cam.targetTexture.height);
         image.ReadPixels(new Rect(0, 0, cam.targetTexture.width, cam.targetTexture.height), 0, 0);
         image.Apply();

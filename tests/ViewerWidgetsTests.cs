@@ -111,5 +111,6 @@ public class ViewerWidgetsTests
         m.StartMonitoring();
         Engine.Step(0.4f);
         Assert.NotSame(first, image.texture);
+        Assert.False(first); // the replaced image is destroyed
     }
 }
