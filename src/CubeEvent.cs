@@ -143,9 +143,10 @@ public class CubeEvent : MonoBehaviour {
         //magifier 
         if (Input.GetKey (KeyCode.Minus) || Input.GetKey (KeyCode.PageDown) || Input.GetKey(KeyCode.Underscore) ) {
             print ("- key.");
+            // A step that would take the scale to 0.1 or below stops it at 0.2 instead.
             if (lumbar.transform.localScale.x >= 5.5f) {
                 lumbar.transform.localScale = new Vector3 (5.4f, 5.4f, 5.4f);
-            } else if (lumbar.transform.localScale.x <= 0.1f) {
+            } else if (lumbar.transform.localScale.x <= 0.6f) {
                 lumbar.transform.localScale = new Vector3 (0.2f, 0.2f, 0.2f);
             } else {
                 float deltaScale = -0.5f;

@@ -264,8 +264,9 @@ public class MoveViewer : MonoBehaviour
         GameObject parent = GameObject.Find("brain_bone");
         Texture2D objTexture;
         objTexture = new Texture2D(256, 24);
-        // Resources.Load replaces the texture created on the line above. The resource name has to
-        // match a texture under a Resources folder.
+        Destroy(objTexture);
+        // Resources.Load replaces the texture created and destroyed above. The resource name has
+        // to match a texture under a Resources folder.
         objTexture = (Texture2D)Resources.Load<Texture2D>(lutname);
 
         slides = GameObject.FindGameObjectsWithTag("slide");
@@ -320,8 +321,8 @@ public class MoveViewer : MonoBehaviour
     }
 
     /// <summary>
-    /// Toggles the rulers. Showing them shifts localPosition, while hiding them shifts world
-    /// position, so the two moves only cancel out when the parent adds no rotation or scale.
+    /// Toggles the rulers. Showing and hiding them shift localPosition by the same amounts, so the
+    /// two moves cancel out.
     /// </summary>
     public void StartDrawing()
     {
@@ -339,8 +340,8 @@ public class MoveViewer : MonoBehaviour
         }
         else
         {
-            ruller1.transform.position += new Vector3(9f, 0, 0);
-            ruller2.transform.position += new Vector3(-2.5f, 0, 0);
+            ruller1.transform.localPosition += new Vector3(9f, 0, 0);
+            ruller2.transform.localPosition += new Vector3(-2.5f, 0, 0);
         }
     }
 
@@ -382,6 +383,7 @@ public class MoveViewer : MonoBehaviour
 
         // Save to the device's gallery using NativeGallery
         Debug.Log("Permission result: " + NativeGallery.SaveImageToGallery(screenTexture, "DICOM_Captures", filename, null));
+        Destroy(screenTexture);
     }
 
     public void ResetCube()
@@ -416,8 +418,8 @@ public class MoveViewer : MonoBehaviour
         }
     }
     /// <summary>
-    /// Shrinks the scale by 0.5 per step with the same clamps as ZoomIn. From 0.5 one step gives
-    /// 0.0, and the next call then sets it to 0.2.
+    /// Shrinks the scale by 0.5 per step with the same clamps as ZoomIn. A step that would take it
+    /// to 0.1 or below sets it to 0.2.
     /// </summary>
     public void ZoomOut()
     {
@@ -427,7 +429,7 @@ public class MoveViewer : MonoBehaviour
 
             cube.transform.localScale = new Vector3(5.4f, 5.4f, 5.4f);
         }
-        else if (cube.transform.localScale.x <= 0.1f)
+        else if (cube.transform.localScale.x <= 0.6f)
         {
             cube.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
         }

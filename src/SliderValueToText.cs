@@ -28,8 +28,8 @@ public class SliderValueToText : MonoBehaviour
     public float GetValue()
 	{
         // Truncates toward zero instead of rounding: 0.12399 gives 0.123, while the "0.000"
-        // display shows 0.124.
-        return ((float)(System.Math.Truncate(sliderUI.value * 1000d) / 1000d)); //keep to 3 decimal places
+        // display shows 0.124. The float is read as its shortest decimal, so 0.7 stays 0.7.
+        return ((float)(System.Math.Truncate((decimal)sliderUI.value * 1000m) / 1000m)); //keep to 3 decimal places
 	}
 
 	public void SetValue(float v)

@@ -121,7 +121,7 @@ public class ViewerControlsTests : IDisposable
     [Fact]
     public void ChangeShaderPushesTheTextsTruncatedValues()
     {
-        Slider th = Sl("threshold", 0.12399f), ci = Sl("index", 0.5f);
+        Slider th = Sl("threshold", 0.12399f), ci = Sl("index", 0.7f);
         Text Label(string name, Slider s, string title)
         {
             var t = Tx(name).gameObject.AddComponent<SliderValueToText>();
@@ -135,7 +135,7 @@ public class ViewerControlsTests : IDisposable
         var shader = new GameObject("apply").AddComponent<ChangeShader>();
         shader.changeShaderVal();
         All("_CutOffThreshold", 0.123f);
-        All("_ColorIndex", 0.5f);
+        All("_ColorIndex", 0.7f); // a float just below 0.7 keeps its third decimal
         shader.ResetAll();
         Assert.Equal(("Threshold 0.050", "Color 0.000", 0.05f, 0f), (a.text, b.text, th.value, ci.value));
         All("_CutOffThreshold", 0.05f);
@@ -160,7 +160,7 @@ public class ViewerControlsTests : IDisposable
     [Theory]
     [InlineData(5.5f, true, 5.4f)]
     [InlineData(0.1f, false, 0.2f)]
-    [InlineData(0.5f, false, 0f)]
+    [InlineData(0.5f, false, 0.2f)]
     public void ZoomClampsOnlyPastTheEnds(float from, bool zoomIn, float to)
     {
         bone.transform.localScale = Vector3.one * from;
@@ -180,6 +180,14 @@ public class ViewerControlsTests : IDisposable
             Input.SetKey(key, false);
             Assert.Equal(scale, bone.transform.localScale.x);
         }
+        Input.SetKey(KeyCode.Minus, true); // held down: the scale stops at 0.2
+        for (int i = 0; i < 8; i++)
+        {
+            Engine.Step();
+        }
+        Input.SetKey(KeyCode.Minus, false);
+        Assert.Equal(0.2f, bone.transform.localScale.x, 4);
+        bone.transform.localScale = Vector3.one * 3;
         Input.SetTouches(new Touch(), new Touch { position = new Vector2(300, 0), deltaPosition = new Vector2(150, 0) });
         Engine.Step();
         Input.SetTouches();
