@@ -89,6 +89,8 @@ public class ChangeModel : MonoBehaviour
             Destroy(child.gameObject);
         }
         System.GC.Collect();
+        // The sprites and material instances of the slices destroyed above are freed with them.
+        Resources.UnloadUnusedAssets();
         bone_parent.transform.position = new Vector3(0.087f, 2.046f, -0.943f);
         BoxCollider cubecollider = bone_parent.GetComponent<BoxCollider>();
         cubecollider.center = new Vector3(-2.26651f, -1.647582f, -0.5358511f);

@@ -24,6 +24,7 @@ public class ImageLoaderURL : MonoBehaviour {
     thisRenderer.material.color = Color.white;
     // The texture is applied only after the download yields, after the white reset.
     thisRenderer.material.mainTexture = wwwLoader.texture;
+    wwwLoader.Dispose();
 
     }
 }

@@ -95,6 +95,7 @@ public class Scene3 : MonoBehaviour
             // finish.
             yield return www;
             Texture2D temp = www.texture;
+            www.Dispose();
             Sprite s = Sprite.Create(temp, new Rect(0.0f, 0.0f, temp.width, temp.height), new Vector2(0.0f, 0.0f), 100.0f);
             GameObject NewObject = new GameObject("quad")
             {
@@ -120,6 +121,7 @@ public class Scene3 : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
             Texture2D temp = www.texture;
+            www.Dispose();
             Sprite s = Sprite.Create(temp, new Rect(0.0f, 0.0f, temp.width, temp.height), new Vector2(0.0f, 0.0f), 100.0f);
             GameObject NewObject = new GameObject("quad")
             {

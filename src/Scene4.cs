@@ -82,6 +82,7 @@ public class Scene4 : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
             Texture2D temp = www.texture;
+            www.Dispose();
             Sprite s = Sprite.Create(temp, new Rect(0.0f, 0.0f, temp.width, temp.height), new Vector2(0.0f, 0.0f), 100.0f);
             GameObject NewObject = new GameObject("quad")
             {
@@ -108,6 +109,7 @@ public class Scene4 : MonoBehaviour
             // Each slice waits for its own download before the next begins.
             yield return www;
             Texture2D temp = www.texture;
+            www.Dispose();
             Sprite s = Sprite.Create(temp, new Rect(0.0f, 0.0f, temp.width, temp.height), new Vector2(0.0f, 0.0f), 100.0f);
             GameObject NewObject = new GameObject("quad")
             {

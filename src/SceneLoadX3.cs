@@ -35,6 +35,7 @@ public class SceneLoadX3 : MonoBehaviour {
         var name_begin2 = "";
         var name_begin3 = "";
         Texture2D tex_lut = new Texture2D(256, 24);
+        Destroy(tex_lut);
         tex_lut = Resources.Load<Texture2D>("lut41");
 
         switch (model)

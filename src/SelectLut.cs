@@ -12,6 +12,7 @@ public class SelectLut : MonoBehaviour
     {
         GameObject model = GameObject.Find("brain_bone");
         Texture2D tex_lut = new Texture2D(256, 24);
+        Destroy(tex_lut);
         tex_lut = Resources.Load<Texture2D>("lut4");
         // Every direct child needs a Renderer, or GetComponent returns null and the loop throws
         // partway.
@@ -26,6 +27,7 @@ public class SelectLut : MonoBehaviour
     {
         GameObject model = GameObject.Find("brain_bone");
         Texture2D tex_lut = new Texture2D(256, 24);
+        Destroy(tex_lut);
         tex_lut = Resources.Load<Texture2D>("lut5");
         foreach (Transform child in model.transform)
         {
@@ -38,6 +40,7 @@ public class SelectLut : MonoBehaviour
     {
         GameObject model = GameObject.Find("brain_bone");
         Texture2D tex_lut = new Texture2D(256, 24);
+        Destroy(tex_lut);
         tex_lut = Resources.Load<Texture2D>("lut6");
         foreach (Transform child in model.transform)
         {

@@ -114,7 +114,9 @@ public class loadImagesFromResource : MonoBehaviour
             // order.
             yield return www;
 
-            Sprite sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0), 100);
+            Texture2D texture = www.texture;
+            www.Dispose();
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0), 100);
             GameObject Go = new GameObject
             {
                 name = "quad_brain_bone_" + i,
@@ -144,7 +146,9 @@ public class loadImagesFromResource : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
 
-            Sprite sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0), 100);
+            Texture2D texture = www.texture;
+            www.Dispose();
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0), 100);
             GameObject Go = new GameObject
             {
                 name = "quad_brain_soft_" + i,

@@ -17,6 +17,7 @@ public class PickLut : MonoBehaviour
         GameObject parent = GameObject.Find("brain_bone");
         Texture2D objTexture;
         objTexture = new Texture2D(256, 24);
+        Destroy(objTexture);
         string slideName = name.ToString();
 
 

@@ -138,8 +138,10 @@ public class Scene1 : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
 
-            Sprite sprite = Sprite.Create(www.texture,
-                new Rect(0, 0, www.texture.width, www.texture.height),
+            Texture2D texture = www.texture;
+            www.Dispose();
+            Sprite sprite = Sprite.Create(texture,
+                new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0, 0), 100);
 
             GameObject quad = new GameObject("quad")
@@ -173,8 +175,10 @@ public class Scene1 : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
 
-            Sprite sprite = Sprite.Create(www.texture,
-                new Rect(0, 0, www.texture.width, www.texture.height),
+            Texture2D texture = www.texture;
+            www.Dispose();
+            Sprite sprite = Sprite.Create(texture,
+                new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0, 0), 100);
 
             GameObject quad = new GameObject("quad")

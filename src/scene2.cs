@@ -137,8 +137,10 @@ public class Scene2 : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
 
-            Sprite sprite = Sprite.Create(www.texture,
-                new Rect(0, 0, www.texture.width, www.texture.height),
+            Texture2D texture = www.texture;
+            www.Dispose();
+            Sprite sprite = Sprite.Create(texture,
+                new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0, 0), 100);
 
             GameObject quad = new GameObject("quad")
@@ -171,8 +173,10 @@ public class Scene2 : MonoBehaviour
             WWW www = new WWW(imgURL);
             yield return www;
 
-            Sprite sprite = Sprite.Create(www.texture,
-                new Rect(0, 0, www.texture.width, www.texture.height),
+            Texture2D texture = www.texture;
+            www.Dispose();
+            Sprite sprite = Sprite.Create(texture,
+                new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0, 0), 100);
 
             GameObject quad = new GameObject("quad")
